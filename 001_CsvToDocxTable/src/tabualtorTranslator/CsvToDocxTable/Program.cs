@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows;
 using Xceed.Words.NET;
 
@@ -139,7 +138,7 @@ namespace CsvToDocxTable
                 row.Remove();
                 for (int i = 0; i < data.Length; i++) { var r = table.InsertRow(row, true); }
 
-                Parallel.For(0, data.Length, (i) =>
+                for (int i = 0; i < data.Length; i++)
                 {
                     var r = table.Rows[i + 1];
                     var a = data[i].Split('►');
@@ -157,7 +156,7 @@ namespace CsvToDocxTable
                             r.Cells[j].Paragraphs.First().Append(a[j]);
                         }
                     }
-                });
+                }
             }
         }
 
