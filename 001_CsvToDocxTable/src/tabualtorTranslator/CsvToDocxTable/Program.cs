@@ -45,7 +45,7 @@ namespace CsvToDocxTable
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("{0}", ex.ToString()), "");
+                MessageBox.Show(ex.ToString(), "");
             }
         }
 
@@ -136,7 +136,7 @@ namespace CsvToDocxTable
                 }
 
                 row.Remove();
-                for (int i = 0; i < data.Length; i++) { var r = table.InsertRow(row, true); }
+                for (int i = 0; i < data.Length; i++) { table.InsertRow(row, true); }
 
                 for (int i = 0; i < data.Length; i++)
                 {
