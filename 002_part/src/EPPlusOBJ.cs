@@ -21,7 +21,7 @@ namespace EPPlusOBJ
         [PMLNetCallable]
         public Hashtable ReadXlsx(String FilePath)
         {
-            System.IO.FileInfo newFile = new System.IO.FileInfo(FilePath);
+            FileInfo newFile = new FileInfo(FilePath);
             using (ExcelPackage package = new ExcelPackage(newFile))
             {
                 ExcelWorksheet worksheet = package.Workbook.Worksheets[1]; //打开第一个sheet
@@ -44,13 +44,13 @@ namespace EPPlusOBJ
                     }
                     else
                     {
-                        Hashtable str = new Hashtable();
+                        Hashtable row = new Hashtable();
                         for (Int32 j = 1; j <= MaxCol; ++j)
                         {
-                            str.Add(j, worksheet.Cells[rowNum, j].Value == null ? "" : worksheet.Cells[rowNum, j].Value.ToString());
+                            row.Add(j, worksheet.Cells[rowNum, j].Value == null ? "" : worksheet.Cells[rowNum, j].Value.ToString());
                         }
                                                 
-                        info.Add(rowNum, str);
+                        info.Add(rowNum, row);
                     }
                 }
                 return info;
